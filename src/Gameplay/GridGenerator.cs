@@ -129,6 +129,22 @@ namespace Brisatix.BRAREVIO.Gameplay
         }
         public void DeleteCurrentGridEditMode()
         {
+            // Destroy is deferred, which edit mode never reaches, so each cell is removed at once.
+            foreach (GridElement[] grid in new[] { PlayerBench, PlayerGrid, EnemyGrid })
+            {
+                if (grid == null)
+                {
+                    continue;
+                }
+
+                foreach (GridElement element in grid)
+                {
+                    if (element != null)
+                    {
+                        DestroyImmediate(element.gameObject);
+                    }
+                }
+            }
         }
         
         public GridElement[] GetGridForOwner(GridOwnerType owner)
