@@ -52,6 +52,7 @@ namespace Tests
             Assert.Equal(new[] { "d", "b", "e", "a", "c" }, order);
             Assert.Null(queue.Dequeue());
             Assert.Equal(0, queue.Count);
+            Assert.Null(new SimpleHeap<Item>().ExtractMin());
         }
 
         [Fact]
