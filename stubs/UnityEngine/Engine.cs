@@ -132,7 +132,6 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(_context);
             _frame++;
             Time.time = (float)(_frame * (double)FrameTime);
-            Time.deltaTime = FrameTime;
 
             List<MonoBehaviour> behaviours = new List<MonoBehaviour>(FindAll<MonoBehaviour>());
             foreach (MonoBehaviour behaviour in behaviours)
@@ -237,17 +236,28 @@ namespace UnityEngine
 
             foreach (Component component in gameObject.components.ToArray())
             {
-                if (component is MonoBehaviour behaviour && behaviour.enabledNotified)
+                if (component is MonoBehaviour behaviour)
                 {
-                    behaviour.enabledNotified = false;
-                    _coroutines.ForEach(coroutine => coroutine.done |= coroutine.owner == behaviour);
-                    Send(behaviour, "OnDisable");
+                    Disable(behaviour);
                 }
             }
 
             foreach (Transform child in gameObject.transform.children.ToArray())
             {
                 Deactivate(child.gameObject);
+            }
+        }
+
+        /// <summary>
+        /// Stops an enabled script's coroutines and sends it OnDisable.
+        /// </summary>
+        private static void Disable(MonoBehaviour behaviour)
+        {
+            if (behaviour.enabledNotified)
+            {
+                behaviour.enabledNotified = false;
+                _coroutines.ForEach(coroutine => coroutine.done |= coroutine.owner == behaviour);
+                Send(behaviour, "OnDisable");
             }
         }
 
@@ -283,10 +293,9 @@ namespace UnityEngine
             }
             else if (obj is Component component)
             {
-                if (component is MonoBehaviour behaviour && behaviour.enabledNotified)
+                if (component is MonoBehaviour behaviour)
                 {
-                    behaviour.enabledNotified = false;
-                    Send(behaviour, "OnDisable");
+                    Disable(behaviour);
                 }
 
                 DestroyComponent(component);
@@ -569,7 +578,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; } = Engine.FrameTime;
+        public static float deltaTime => Engine.FrameTime;
     }
 
     public static class Application

@@ -121,12 +121,10 @@ namespace UnityEngine
             T found = GetComponent<T>();
             foreach (Transform child in transform.children)
             {
-                if (found != null)
+                if (found == null)
                 {
-                    break;
+                    found = child.gameObject.GetComponentInChildren<T>();
                 }
-
-                found = child.gameObject.GetComponentInChildren<T>();
             }
 
             return found;

@@ -7,6 +7,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -76,15 +77,7 @@ namespace UnityEngine
         /// <summary>
         /// Returns a component of the type on any active GameObject, or null.
         /// </summary>
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            foreach (T found in Engine.FindAll<T>())
-            {
-                return found;
-            }
-
-            return null;
-        }
+        public static T FindAnyObjectByType<T>() where T : Object => Engine.FindAll<T>().FirstOrDefault();
         #endregion
 
         #region Cloning

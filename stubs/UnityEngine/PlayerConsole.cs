@@ -137,7 +137,7 @@ namespace UnityEngine
             _output.WriteLine("UI:");
             foreach (UIDocument document in Engine.FindAll<UIDocument>().Where(d => d.transform.parent is null))
             {
-                foreach (string description in Displayed(document).Select(Describe).Where(d => d != null))
+                foreach (string description in Descriptions(document))
                 {
                     _output.WriteLine($"  [{document.name}] {description}");
                 }
@@ -163,7 +163,7 @@ namespace UnityEngine
 
                 foreach (UIDocument document in parts.OfType<UIDocument>())
                 {
-                    line += string.Concat(Displayed(document).Select(Describe).Where(d => d != null).Select(d => "; " + d));
+                    line += string.Concat(Descriptions(document).Select(d => "; " + d));
                 }
 
                 _output.WriteLine(line);
@@ -207,6 +207,8 @@ namespace UnityEngine
         }
 
         private static IEnumerable<VisualElement> Displayed(UIDocument document) => Displayed(document.rootVisualElement, document.HiddenClasses);
+
+        private static IEnumerable<string> Descriptions(UIDocument document) => Displayed(document).Select(Describe).Where(d => d != null);
 
         /// <summary>
         /// The element and what it holds, leaving out any subtree with a hidden class.
