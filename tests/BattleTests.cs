@@ -13,29 +13,13 @@ namespace Tests
 {
     public class BattleTests
     {
-        /// <summary>
-        /// Starts an easy game of one unit kind against enemies in the wall pattern, with one unit
-        /// bought and dragged to the player grid's front row; no link effects or enemy upgrades
-        /// come by chance.
-        /// </summary>
-        private static Game OneOnOne(int playerColumn, AttackPatternType kind = AttackPatternType.Melee, int enemies = 1)
-        {
-            Game game = new Game().Only(kind);
-            game.Scene.Easy.Set("InitialEnemyUnits", enemies).Set("InitialPlayerUnits", 1).Set("EnemyPatterns", new[] { game.Scene.EnemyPatterns[0] })
-                .Set("NegativeLinkEffectPoints", 0).Set("UpgradeProbabilities", new[] { new Vector2(0, 0) });
-            game.Start();
-            game.Play("EasyButton", 1);
-            game.Drag(GridManager.Instance.PlayerBench[0], Game.Cell(GridOwnerType.Player, 3, playerColumn));
-            return game;
-        }
-
         [Theory]
         [InlineData(-30, 1, "You won this round!", 1, 0)]
         [InlineData(30, 1, "You lost this round!", 0, 1)]
         [InlineData(0, 0, "Draw!", 1, 1)]
         public void BattleEndsInTheResultTheUnitsDecideAndResetsTheBoard(int linkHealth, int playerColumn, string result, int playerSurvivors, int enemySurvivors)
         {
-            Game game = OneOnOne(playerColumn);
+            Game game = Game.OneOnOne(playerColumn);
             GameCharacter player = Game.Cell(GridOwnerType.Player, 3, playerColumn).Character;
             GameCharacter enemy = Game.Cell(GridOwnerType.Enemy, 3, 1).Character;
             // A player unit's link effect changes the enemy it faces, so a weaker or stronger
@@ -58,7 +42,7 @@ namespace Tests
         [Fact]
         public void AreaAttackHitsEveryEnemyInItsPatternWhileLinkEffectsLast()
         {
-            Game game = OneOnOne(1, AttackPatternType.MeleeAOE, 3);
+            Game game = Game.OneOnOne(1, AttackPatternType.MeleeAOE, 3);
             GameCharacter[] enemies = { Game.Cell(GridOwnerType.Enemy, 3, 0).Character, Game.Cell(GridOwnerType.Enemy, 3, 1).Character, Game.Cell(GridOwnerType.Enemy, 3, 2).Character };
             Game.Cell(GridOwnerType.Player, 3, 1).Character.LinkEffect.Set("HealthModifier", -20);
 
@@ -76,7 +60,7 @@ namespace Tests
         [Fact]
         public void GameSpeedSliderSetsTheDelayBetweenBattleActions()
         {
-            Game game = OneOnOne(1);
+            Game game = Game.OneOnOne(1);
 
             game.Run("slide GameSpeedSlider 2");
             Assert.Equal(0.25f, BattleController.Instance.ActionDelay);
@@ -96,12 +80,9 @@ namespace Tests
         [InlineData(1f, "(3, 1)", 144)]
         public void AfterARoundHealthDropsAndBothSidesAreRewarded(float upgradeProbability, string enemyCells, int upgradedHealth)
         {
-            Game game = new Game().Only(AttackPatternType.Melee);
-            game.Scene.Easy.Set("InitialEnemyUnits", 1).Set("InitialPlayerUnits", 1).Set("EnemyPatterns", new[] { game.Scene.EnemyPatterns[0] })
-                .Set("UpgradeProbabilities", new[] { new Vector2(1, upgradeProbability) }).Set("EnemyUpgradeLevelsDistribution", new[] { 100 });
-            game.Start();
-            game.Play("EasyButton", 1);
-            game.Drag(GridManager.Instance.PlayerBench[0], Game.Cell(GridOwnerType.Player, 3, 0));
+            Game game = Game.OneOnOne(0);
+            // The game reads its settings when the round ends, so they may change after the start.
+            game.Scene.Easy.Set("UpgradeProbabilities", new[] { new Vector2(1, upgradeProbability) }).Set("EnemyUpgradeLevelsDistribution", new[] { 100 });
             GameCharacter enemy = Game.Cell(GridOwnerType.Enemy, 3, 1).Character;
 
             game.Run("slide GameSpeedSlider 2", "click StartFightButton");

@@ -32,6 +32,22 @@ namespace Tests
         }
 
         /// <summary>
+        /// Starts an easy game of one unit kind against enemies in the wall pattern, with one unit
+        /// bought and dragged to the player grid's front row; no link effects or enemy upgrades
+        /// come by chance.
+        /// </summary>
+        public static Game OneOnOne(int playerColumn, AttackPatternType kind = AttackPatternType.Melee, int enemies = 1)
+        {
+            Game game = new Game().Only(kind);
+            game.Scene.Easy.Set("InitialEnemyUnits", enemies).Set("InitialPlayerUnits", 1).Set("EnemyPatterns", new[] { game.Scene.EnemyPatterns[0] })
+                .Set("NegativeLinkEffectPoints", 0).Set("UpgradeProbabilities", new[] { new Vector2(0, 0) });
+            game.Start();
+            game.Play("EasyButton", 1);
+            game.Drag(GridManager.Instance.PlayerBench[0], Game.Cell(GridOwnerType.Player, 3, playerColumn));
+            return game;
+        }
+
+        /// <summary>
         /// Loads the scene and runs its first frame, as the example does.
         /// </summary>
         public Game Start()

@@ -4,9 +4,6 @@
  */
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Brisatix.BRAREVIO.Character;
-using Brisatix.BRAREVIO.Gameplay;
-using Example;
 using UnityEngine;
 using Xunit;
 
@@ -28,11 +25,7 @@ namespace Tests
         [Fact]
         public void PhasesPlayAtTheirVolumesAndTheMenuFadesTheMusicOut()
         {
-            Game game = new Game().Only(AttackPatternType.Melee);
-            game.Scene.Easy.Set("InitialEnemyUnits", 1).Set("InitialPlayerUnits", 1).Set("EnemyPatterns", new[] { game.Scene.EnemyPatterns[0] });
-            game.Start();
-            game.Play("EasyButton", 1);
-            game.Drag(GridManager.Instance.PlayerBench[0], Game.Cell(GridOwnerType.Player, 3, 1));
+            Game game = Game.OneOnOne(1);
             game.Run("wait 2.5");
             Assert.Equal(0.4f, Music(game).Volume, 0.01f);
 
