@@ -36,7 +36,9 @@ namespace Tests
             Assert.Same(enemy, Game.Cell(GridOwnerType.Enemy, 3, 1).Character);
             Assert.Equal(Game.Cell(GridOwnerType.Player, 3, playerColumn).transform.position, player.transform.position);
             Assert.Equal((120, 120, 120, 120), (player.GetCurrentHealth(), player.GetMaxHealth(), enemy.GetCurrentHealth(), enemy.GetMaxHealth()));
-            Assert.Contains("StartFightButton: Start Battle\n", game.Show());
+            string screen = game.Show();
+            Assert.Contains("StartFightButton: Start Battle\n", screen);
+            Assert.Contains("[RoundEnd] RoundEndResult: " + result, screen);
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Tests
 
             for (int i = 0; i < 6; i++)
             {
-                Assert.Equal(new GamePosition { GridOwner = GridOwnerType.Bench, Coordinates = new Vector2Int(0, 5 - i) }, generator.PlayerBench[i].GamePosition);
+                Assert.Equal(new GamePosition { GridOwner = GridOwnerType.Bench, Coordinates = new Vector2Int(0, i) }, generator.PlayerBench[i].GamePosition);
                 Assert.Equal(new Vector3(2.25f - 2.25f * (5 - i), 0, -2.75f), generator.PlayerBench[i].transform.position);
             }
 
@@ -137,9 +137,6 @@ namespace Tests
             Assert.Equal((168, 35, 4), (knight.GetMaxHealth(), knight.GetAttack(), knight.GetInitiative()));
             knight.Upgrade(-3);
             Assert.Equal((120, 25), (knight.GetMaxHealth(), knight.GetAttack()));
-            // The level fell by the whole request, so the next level only makes up the excess.
-            knight.Upgrade(1);
-            Assert.Equal(120, knight.GetMaxHealth());
             knight.Upgrade(1);
             Assert.Equal((144, 30), (knight.GetMaxHealth(), knight.GetAttack()));
         }

@@ -4,6 +4,8 @@
  */
 using System.Globalization;
 using System.Text.RegularExpressions;
+using Brisatix.BRAREVIO.Audio;
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -27,19 +29,27 @@ namespace Tests
         {
             Game game = Game.OneOnOne(1);
             game.Run("wait 2.5");
-            Assert.Equal(0.4f, Music(game).Volume, 0.01f);
+            Assert.Equal(0.4f, Music(game).Volume);
 
             game.Run("click StartFightButton", "wait 1.5");
-            Assert.Equal(0.8f, Music(game).Volume, 0.01f);
+            Assert.Equal(0.8f, Music(game).Volume);
 
             game.WaitFor("RoundEndResult");
             game.Run("wait 1.5");
-            Assert.Equal(0.4f, Music(game).Volume, 0.01f);
+            Assert.Equal(0.4f, Music(game).Volume);
 
             game.Run("click PauseMenuButton", "click MainMenuButton", "wait 1.5");
             Assert.InRange(Music(game).Volume, 0.1f, 0.3f);
             game.Run("wait 2");
             Assert.Equal(0, Music(game).Volume);
+
+            // A new game brings the music back, at once with no fade time, and a battle clip still
+            // follows the track's end.
+            MusicAudioController.Instance.Set("_volumeFadeDuration", 0f);
+            game.Run("click StartGameButton", "click EasyButton");
+            Assert.Equal(0.4f, Music(game).Volume);
+            game.Run("wait 90");
+            Assert.NotNull(Music(game).Clip);
         }
 
         [Fact]
@@ -56,7 +66,8 @@ namespace Tests
             game.Run("wait 1.5");
             Assert.InRange(Music(game).Volume, 0.15f, 0.3f);
 
-            game.Run("wait 3");
+            // A battle starting during the fade-out does not stop the next clip.
+            game.Run("click StartFightButton", "wait 4.5");
             (string clip, float volume, float time) = Music(game);
             Assert.StartsWith("Short", clip);
             Assert.InRange(time, 0.1f, 1f);

@@ -47,7 +47,7 @@ namespace Brisatix.BRAREVIO.Audio
 
         /// <summary>
         /// This stops Update from starting the end-of-clip fade-out again on every frame. PlayClip
-        /// clears it for each new clip.
+        /// clears it for each new clip, and so does a volume fade that stops the fade-out.
         /// </summary>
         private bool _fadeOutStarted;
         private Coroutine _fadeCoroutine;
@@ -125,6 +125,11 @@ namespace Brisatix.BRAREVIO.Audio
             _continueToNextBattleMusicClip = false;
             // The win or defeat clip fades in to the battle volume.
             _currentMaxVolume = _battlePhaseVolume;
+            // A running fade would write the volume alongside the fade to silence.
+            if (_fadeCoroutine != null)
+                StopCoroutine(_fadeCoroutine);
+
+            _fadeCoroutine = null;
             StartCoroutine(WaitForFadeOutToPlayClip(playerWon ? _winMusicClip : _defeatMusicClip));
         }
 
@@ -193,6 +198,8 @@ namespace Brisatix.BRAREVIO.Audio
             if (_fadeCoroutine != null)
                 StopCoroutine(_fadeCoroutine);
 
+            // A stopped fade-out no longer queues the next clip, so Update may start it again.
+            _fadeOutStarted = false;
             _fadeCoroutine = StartCoroutine(Fade(_volumeFadeDuration, _currentMaxVolume, false));
         }
 
@@ -203,7 +210,7 @@ namespace Brisatix.BRAREVIO.Audio
             float currentTime = 0;
 
             // Progress runs from 0 up to just under 1. The optional curve reshapes it before the
-            // volume is blended from the start value to the target.
+            // volume is blended from the start value to the target, which is set once time is up.
             while (currentTime < fadeTime)
             {
                 float progress = (currentTime / fadeTime);
@@ -221,6 +228,8 @@ namespace Brisatix.BRAREVIO.Audio
                 currentTime += Time.deltaTime;
                 yield return null;
             }
+
+            _audioSource.volume = targetVolume;
 
             if (continueWithNextClip)
             {

@@ -332,7 +332,7 @@ namespace Brisatix.BRAREVIO.Character
             _currentStats.Attack += _characterDefinition.AttackUpgradeForLevels(levelsToApply);
             _currentStats.TurnDelay += _characterDefinition.TurnDelayUpgradeForLevels(levelsToApply);
 
-            _level += levels;
+            _level += levelsToApply;
         }
         #endregion
         #endregion

@@ -176,9 +176,13 @@ namespace Brisatix.BRAREVIO.Gameplay
             // on z.
             Vector3 startPosition = new Vector3(_startPosition.x + ((benchWitdh - gridWidth) / 2), _startPosition.y, _startPosition.z - _fieldGap - _gridElementSize);
             PlayerBench = SpawnGridInRange(startPosition, 1, _benchSize, GridOwnerType.Bench);
-            // Reversing changes only the order: index 0 now holds the cell spawned last, whose
-            // coordinates still read (0, benchSize - 1).
+            // Index 0 now holds the cell spawned last. Its coordinates are rewritten to match its
+            // new index, as for the mirrored enemy grid; the object names keep the spawn ones.
             PlayerBench = PlayerBench.Reverse().ToArray();
+            for (int i = 0; i < _benchSize; i++)
+            {
+                PlayerBench[i].SetGridCoordinatesAndOwner(new Vector2Int(0, i), GridOwnerType.Bench);
+            }
         }
 
         private void SpawnPlayerGrid()

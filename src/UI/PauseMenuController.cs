@@ -88,7 +88,6 @@ namespace Brisatix.BRAREVIO.UI
 
         private void OnMainMenuButtonClicked()
         {
-            UIAudioTrigger.TriggerUIAudio();
             MusicAudioController.Instance.TransitionToMenu();
             // Closing the menu re-enables interaction, so the next line must follow it to keep
             // players blocked while the main menu takes over.

@@ -3,7 +3,7 @@
  * caches the panel and its three text elements from the UI document. OnEnable subscribes to
  * BattleController.OnBattleCompleted, and OnDisable unsubscribes. The handler removes the hide
  * class, writes the result message and both sides' unit counts read from the controller, then
- * starts a coroutine that adds the hide class back one frame later.
+ * starts a coroutine that adds the hide class back once the display duration has passed.
  */
 using System.Collections;
 using Brisatix.BRAREVIO.Gameplay;
@@ -34,6 +34,11 @@ namespace Brisatix.BRAREVIO.UI
         private string _enemyWonString = "You lost this round!";
         [SerializeField]
         private string _drawString = "Draw!";
+        /// <summary>
+        /// Seconds the summary stays on screen.
+        /// </summary>
+        [SerializeField]
+        private float _displayDuration = 3f;
 
         private VisualElement _root;
         private VisualElement _roundEndElements;
@@ -91,8 +96,8 @@ namespace Brisatix.BRAREVIO.UI
 
         private IEnumerator DelayMenuHide()
         {
-            // Waits exactly one frame before the hide class is added back to the panel.
-            yield return null;
+            // Waits the display duration before the hide class is added back to the panel.
+            yield return new WaitForSeconds(_displayDuration);
             _roundEndElements.EnableInClassList(HideTag, true);
         }
     }
